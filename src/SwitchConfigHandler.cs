@@ -152,7 +152,7 @@ namespace NeSCUS
 				for(int nCounter = 0, nValidNumber = 0; nCounter < strRetVal.Length; nCounter++)
 				{
 					if (strRetVal[nCounter].Length > 0)
-						strActualRetVal[(++nValidNumber) % nValidCount] = strRetVal[nCounter];
+						strActualRetVal[nValidNumber++] = strRetVal[nCounter];
 				}
 
 				return strActualRetVal;

@@ -432,7 +432,7 @@ namespace NeSCUS
 			for(int i = 0; i < iCount; i++)
 			{
 				m_switchConfig.getNextSwitch();
-				m_switchConfig.getCurrentSwitch(ref id, ref strIP, ref strIPvalidTo, ref strHWAdr, ref strSystemName, 
+				m_switchConfig.getCurrentSwitch(ref id, ref strIPvalidTo, ref strIP, ref strSystemName, ref strHWAdr, 
 												  ref strFilename, ref strEmailAddr, ref nodeBackupCommand, 
 												  ref nodeRestoreCommand, ref dtVersionChange, ref dtStateChange);
 				
@@ -477,7 +477,7 @@ namespace NeSCUS
 		/// <summary>
 		/// Path to version stored files
 		/// </summary>
-		private static string m_strVersionStore = AppDomain.CurrentDomain.BaseDirectory + "versions\\";
+		private static string m_strVersionStore = AppDomain.CurrentDomain.BaseDirectory + "versions" + Path.DirectorySeparatorChar;
 
 		/// <summary>
 		/// Switch-Id of updated switch
