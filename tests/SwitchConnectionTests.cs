@@ -1,0 +1,142 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Xml;
+using NeSCUS;
+using Xunit;
+
+namespace NeSCUS.Tests
+{
+	/// <summary>
+	/// Starts Debian's in.tftpd on a folder of its own and the stand-in switch (stubs/switch.py) on
+	/// 127.0.0.1, and ends both afterwards.
+	/// </summary>
+	public class SwitchFixture : IDisposable
+	{
+		public string TFTPFolder = Path.Combine(Path.GetTempPath(), "nescus-tftp-" + Guid.NewGuid().ToString("N"));
+		public string ConfigFile = Path.Combine(Path.GetTempPath(), "nescus-switch-" + Guid.NewGuid().ToString("N") + ".txt");
+		private Process m_tftpServer;
+		private Process m_switch;
+
+		public SwitchFixture()
+		{
+			Directory.CreateDirectory(TFTPFolder);
+			Process.Start("chmod", "777 " + TFTPFolder).WaitForExit();
+			File.WriteAllText(ConfigFile, "hostname sw1\ninterface 1\n  description uplink\n");
+			m_tftpServer = Process.Start(new ProcessStartInfo("/usr/sbin/in.tftpd", "--foreground --listen --address 127.0.0.1:69 --secure --create " + TFTPFolder) { UseShellExecute = false });
+			m_switch = Process.Start(new ProcessStartInfo("python3", AppDomain.CurrentDomain.BaseDirectory + "stubs/switch.py " + ConfigFile + " admin loginpw enablepw") { UseShellExecute = false });
+
+			for (int nTry = 0; !(Listens(23) && Listens(69)); nTry++)
+			{
+				Assert.True(nTry < 100, "The TFTP server or the stand-in switch does not listen.");
+				Thread.Sleep(100);
+			}
+		}
+
+		/// <summary>
+		/// Port 23 answers a TCP connection; port 69 (UDP) can no longer be bound.
+		/// </summary>
+		private static bool Listens(int nPort)
+		{
+			try
+			{
+				if (nPort == 23)
+					new TcpClient("127.0.0.1", nPort).Close();
+				else
+					new UdpClient(new IPEndPoint(IPAddress.Loopback, nPort)).Close();
+				return nPort == 23;
+			}
+			catch (SocketException)
+			{
+				return nPort != 23;
+			}
+		}
+
+		public void Dispose()
+		{
+			m_switch.Kill();
+			m_tftpServer.Kill();
+			Directory.Delete(TFTPFolder, true);
+			File.Delete(ConfigFile);
+		}
+	}
+
+	public class SwitchConnectionTests : AppFolderTest, IClassFixture<SwitchFixture>
+	{
+		private SwitchFixture m_fixture;
+		private ApplicationConfigHandler m_appConfig = new ApplicationConfigHandler();
+		private string m_strIP = "", m_strUserID = "", m_strEnablePassword = "", m_strLoginPassword = "";
+		private XmlNode m_nodeBackupCommand, m_nodeRestoreCommand;
+
+		public SwitchConnectionTests(SwitchFixture fixture)
+		{
+			m_fixture = fixture;
+			m_appConfig.TFTPRoot = fixture.TFTPFolder;
+		}
+
+		/// <summary>
+		/// Adds the stand-in switch to the inventory and reads it back as the walk through the
+		/// switches gives it.
+		/// </summary>
+		private void UseSwitch(string strLoginPassword)
+		{
+			SwitchConfigHandler switchConfig = new SwitchConfigHandler();
+			AddSwitch(switchConfig, 1, "127.0.0.1", "sw1", "admin", "enablepw", strLoginPassword);
+			switchConfig.getFirstSwitch();
+			switchConfig.getNextSwitch();
+			int iSwitchId = 0;
+			string strModelName = "", strSystemName = "";
+			DateTime dtLastUpdate = DateTime.Now, dtLastCheck = DateTime.Now;
+			switchConfig.getCurrentSwitch(ref iSwitchId, ref strModelName, ref m_strIP, ref strSystemName, ref m_strUserID, ref m_strEnablePassword,
+				ref m_strLoginPassword, ref m_nodeBackupCommand, ref m_nodeRestoreCommand, ref dtLastUpdate, ref dtLastCheck);
+		}
+
+		[Fact]
+		public void BackupBringsTheSwitchsConfigurationIntoTheTFTPFolder()
+		{
+			m_appConfig.EnableLogging = true;
+			UseSwitch("loginpw");
+
+			Assert.True(new SwitchConnectionHandler("backup.txt").ReceiveFileFromSwitch(m_appConfig, m_strIP, m_strUserID, m_strEnablePassword, m_strLoginPassword, m_nodeBackupCommand));
+			Assert.Equal(File.ReadAllText(m_fixture.ConfigFile), File.ReadAllText(Path.Combine(m_fixture.TFTPFolder, "backup.txt")));
+			string strLog = File.ReadAllText(AppFolder + Logger.LogFile);
+			Assert.Contains("Log: Sending \"admin\" to switch.", strLog);
+			Assert.Contains("Log: Sending \"********\" to switch.", strLog);
+			Assert.Contains("Log: Sending \"copy running-config tftp://127.0.0.1/backup.txt\" to switch.", strLog);
+			Assert.DoesNotContain("loginpw", strLog);
+			Assert.DoesNotContain("enablepw", strLog);
+		}
+
+		[Fact]
+		public void BackupThatDoesNotArriveInTFTPRootFails()
+		{
+			m_appConfig.TFTPRoot = Path.GetTempPath();
+			UseSwitch("loginpw");
+
+			Assert.False(new SwitchConnectionHandler("elsewhere.txt").ReceiveFileFromSwitch(m_appConfig, m_strIP, m_strUserID, m_strEnablePassword, m_strLoginPassword, m_nodeBackupCommand));
+			Assert.True(File.Exists(Path.Combine(m_fixture.TFTPFolder, "elsewhere.txt")));
+		}
+
+		[Fact]
+		public void WrongLoginPasswordFails()
+		{
+			UseSwitch("wrong");
+
+			Assert.False(new SwitchConnectionHandler("refused.txt").ReceiveFileFromSwitch(m_appConfig, m_strIP, m_strUserID, m_strEnablePassword, m_strLoginPassword, m_nodeBackupCommand));
+			Assert.False(File.Exists(Path.Combine(m_fixture.TFTPFolder, "refused.txt")));
+		}
+
+		[Fact]
+		public void RestoreMakesTheFileTheSwitchsConfiguration()
+		{
+			File.WriteAllText(Path.Combine(m_fixture.TFTPFolder, "restore.txt"), "hostname sw1\ninterface 2\n");
+			UseSwitch("loginpw");
+
+			Assert.True(new SwitchConnectionHandler("restore.txt").SendFileToSwitch(m_appConfig, m_strIP, m_strUserID, m_strEnablePassword, m_strLoginPassword, m_nodeRestoreCommand));
+			Assert.Equal("hostname sw1\ninterface 2\n", File.ReadAllText(m_fixture.ConfigFile));
+		}
+	}
+}
