@@ -50,23 +50,17 @@ namespace NeSCUS.Tests
 		}
 
 		[Fact]
-		public void LogWritesOnlyWhileLoggingIsEnabled()
+		public void LogWritesOnlyWhileLoggingIsEnabledAndLogErrorAlways()
 		{
 			Logger.Log("hidden");
-			Assert.False(File.Exists(AppFolder + Logger.LogFile));
-
+			Logger.LogError("failure");
 			new ApplicationConfigHandler().EnableLogging = true;
 			Logger.Log("shown");
-			string[] strLines = File.ReadAllLines(AppFolder + Logger.LogFile);
-			Assert.Single(strLines);
-			Assert.EndsWith(": Log: shown", strLines[0]);
-		}
 
-		[Fact]
-		public void LogErrorWritesWhileLoggingIsDisabled()
-		{
-			Logger.LogError("failure");
-			Assert.EndsWith(": failure", File.ReadAllText(AppFolder + Logger.LogFile).TrimEnd());
+			string[] strLines = File.ReadAllLines(AppFolder + Logger.LogFile);
+			Assert.Equal(2, strLines.Length);
+			Assert.EndsWith(": failure", strLines[0]);
+			Assert.EndsWith(": Log: shown", strLines[1]);
 		}
 	}
 }
