@@ -13,7 +13,7 @@ namespace NeSCUS.Tests
 			ApplicationConfigHandler appConfig = new ApplicationConfigHandler();
 			DateTime dtLogin = new DateTime(2026, 12, 1, 8, 15, 30);
 			appConfig.VersionCount = 5;
-			appConfig.TFTPServer = "127.0.0.2";
+			appConfig.TFTPServer = "localhost";
 			appConfig.EnableLogging = true;
 			appConfig.NewUpdates = 3;
 			appConfig.IdleTimeout = 7;
@@ -27,7 +27,7 @@ namespace NeSCUS.Tests
 
 			ApplicationConfigHandler reread = new ApplicationConfigHandler();
 			Assert.Equal(5, reread.VersionCount);
-			Assert.Equal("127.0.0.2", reread.TFTPServer);
+			Assert.Equal("localhost", reread.TFTPServer);
 			Assert.True(reread.EnableLogging);
 			Assert.Equal(3, reread.NewUpdates);
 			Assert.Equal(7, reread.IdleTimeout);

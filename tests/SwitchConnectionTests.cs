@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Xml;
@@ -18,7 +17,6 @@ namespace NeSCUS.Tests
 	{
 		public string TFTPFolder = Path.Combine(Path.GetTempPath(), "nescus-tftp-" + Guid.NewGuid().ToString("N"));
 		public string ConfigFile = Path.Combine(Path.GetTempPath(), "nescus-switch-" + Guid.NewGuid().ToString("N") + ".txt");
-		private Process m_tftpServer;
 		private Process m_switch;
 
 		public SwitchFixture()
@@ -26,39 +24,36 @@ namespace NeSCUS.Tests
 			Directory.CreateDirectory(TFTPFolder);
 			Process.Start("chmod", "777 " + TFTPFolder).WaitForExit();
 			File.WriteAllText(ConfigFile, "hostname sw1\ninterface 1\n  description uplink\n");
-			m_tftpServer = Process.Start(new ProcessStartInfo("/usr/sbin/in.tftpd", "--foreground --listen --address 127.0.0.1:69 --secure --create " + TFTPFolder) { UseShellExecute = false });
+			Process.Start(new ProcessStartInfo("/usr/sbin/in.tftpd", "--foreground --listen --address 127.0.0.1:69 --secure --create " + TFTPFolder) { UseShellExecute = false });
 			m_switch = Process.Start(new ProcessStartInfo("python3", AppDomain.CurrentDomain.BaseDirectory + "stubs/switch.py " + ConfigFile + " admin loginpw enablepw") { UseShellExecute = false });
 
-			for (int nTry = 0; !(Listens(23) && Listens(69)); nTry++)
+			// The stand-in answers a connection on port 23; in.tftpd shows in the kernel's list of
+			// UDP sockets on 127.0.0.1:69 (0100007F:0045).
+			for (int nTry = 0; !(SwitchListens() && File.ReadAllText("/proc/net/udp").Contains("0100007F:0045")); nTry++)
 			{
 				Assert.True(nTry < 100, "The TFTP server or the stand-in switch does not listen.");
 				Thread.Sleep(100);
 			}
 		}
 
-		/// <summary>
-		/// Port 23 answers a TCP connection; port 69 (UDP) can no longer be bound.
-		/// </summary>
-		private static bool Listens(int nPort)
+		private static bool SwitchListens()
 		{
 			try
 			{
-				if (nPort == 23)
-					new TcpClient("127.0.0.1", nPort).Close();
-				else
-					new UdpClient(new IPEndPoint(IPAddress.Loopback, nPort)).Close();
-				return nPort == 23;
+				new TcpClient("127.0.0.1", 23).Close();
+				return true;
 			}
 			catch (SocketException)
 			{
-				return nPort != 23;
+				return false;
 			}
 		}
 
 		public void Dispose()
 		{
 			m_switch.Kill();
-			m_tftpServer.Kill();
+			// Ends in.tftpd together with the children that it forked for each transfer.
+			Process.Start("pkill", "-KILL -f " + TFTPFolder).WaitForExit();
 			Directory.Delete(TFTPFolder, true);
 			File.Delete(ConfigFile);
 		}
@@ -67,13 +62,14 @@ namespace NeSCUS.Tests
 	public class SwitchConnectionTests : AppFolderTest, IClassFixture<SwitchFixture>
 	{
 		private SwitchFixture m_fixture;
-		private ApplicationConfigHandler m_appConfig = new ApplicationConfigHandler();
+		private ApplicationConfigHandler m_appConfig;
 		private string m_strIP = "", m_strUserID = "", m_strEnablePassword = "", m_strLoginPassword = "";
 		private XmlNode m_nodeBackupCommand, m_nodeRestoreCommand;
 
 		public SwitchConnectionTests(SwitchFixture fixture)
 		{
 			m_fixture = fixture;
+			m_appConfig = new ApplicationConfigHandler();
 			m_appConfig.TFTPRoot = fixture.TFTPFolder;
 		}
 
