@@ -61,6 +61,28 @@ namespace NeSCUS.Tests
 			Assert.Equal(new string[0], reread.getListOfSwitchesOfModel(3));
 		}
 
+		// The ref values of handleSwitchConfiguration and getSwitchWithSystemName.
+		private int m_iSwitchId, m_iModelId;
+		private string m_strModelName, m_strIP, m_strSystemName, m_strLocation, m_strCommunity, m_strUser, m_strEnable, m_strLogin;
+		private DateTime m_dtLastUpdate, m_dtLastCheck;
+
+		private bool Handle(SwitchConfigHandler switchConfig, bool bUpdate, string strId)
+		{
+			return switchConfig.handleSwitchConfiguration(bUpdate, strId, ref m_iSwitchId, ref m_iModelId, ref m_strModelName, ref m_strIP, ref m_strSystemName,
+				ref m_strLocation, ref m_strCommunity, ref m_strUser, ref m_strEnable, ref m_strLogin, ref m_dtLastUpdate, ref m_dtLastCheck);
+		}
+
+		private bool FindByName(SwitchConfigHandler switchConfig, string strSystemName)
+		{
+			return switchConfig.getSwitchWithSystemName(strSystemName, ref m_iSwitchId, ref m_iModelId, ref m_strModelName, ref m_strIP, ref m_strSystemName,
+				ref m_strLocation, ref m_strCommunity, ref m_strUser, ref m_strEnable, ref m_strLogin, ref m_dtLastUpdate, ref m_dtLastCheck);
+		}
+
+		private object[] Outputs()
+		{
+			return new object[] { m_iSwitchId, m_iModelId, m_strModelName, m_strIP, m_strSystemName, m_strLocation, m_strCommunity, m_strUser, m_strEnable, m_strLogin };
+		}
+
 		[Fact]
 		public void NewSwitchIdIsTheHighestPlusOne()
 		{
@@ -71,12 +93,8 @@ namespace NeSCUS.Tests
 			Assert.True(switchConfig.deleteSwitch(ref iSwitchId));
 			AddSwitch(switchConfig, 1, "sw3");
 
-			int iModelId = 0;
-			string strModelName = "", strIP = "", strSystemName = "", strLocation = "", strCommunity = "", strUser = "", strEnable = "", strLogin = "";
-			DateTime dtLastUpdate = DateTime.Now, dtLastCheck = DateTime.Now;
-			Assert.True(switchConfig.getSwitchWithSystemName("sw3", ref iSwitchId, ref iModelId, ref strModelName, ref strIP, ref strSystemName,
-				ref strLocation, ref strCommunity, ref strUser, ref strEnable, ref strLogin, ref dtLastUpdate, ref dtLastCheck));
-			Assert.Equal(3, iSwitchId);
+			Assert.True(FindByName(switchConfig, "sw3"));
+			Assert.Equal(3, m_iSwitchId);
 			Assert.Equal(new string[] { "sw2", "sw3" }, switchConfig.getListOfSwitches());
 		}
 
@@ -86,41 +104,30 @@ namespace NeSCUS.Tests
 			SwitchConfigHandler switchConfig = new SwitchConfigHandler();
 			AddSwitch(switchConfig, 1, "10.0.0.5", "core", "admin", "en", "lo");
 
-			int iSwitchId = 0, iModelId = 0;
-			string strModelName = "", strIP = "", strSystemName = "", strLocation = "", strCommunity = "", strUser = "", strEnable = "", strLogin = "";
-			DateTime dtLastUpdate = DateTime.Now, dtLastCheck = DateTime.Now;
-			Assert.True(switchConfig.handleSwitchConfiguration(false, "1", ref iSwitchId, ref iModelId, ref strModelName, ref strIP, ref strSystemName,
-				ref strLocation, ref strCommunity, ref strUser, ref strEnable, ref strLogin, ref dtLastUpdate, ref dtLastCheck));
-			Assert.Equal(new object[] { 1, 1, switchConfig.getSwitchModelName("1"), "10.0.0.5", "core", "lab", "public", "admin", "en", "lo", new DateTime(1900, 1, 1) },
-				new object[] { iSwitchId, iModelId, strModelName, strIP, strSystemName, strLocation, strCommunity, strUser, strEnable, strLogin, dtLastUpdate });
+			Assert.True(Handle(switchConfig, false, "1"));
+			Assert.Equal(new object[] { 1, 1, switchConfig.getSwitchModelName("1"), "10.0.0.5", "core", "lab", "public", "admin", "en", "lo" }, Outputs());
+			Assert.Equal(new DateTime(1900, 1, 1), m_dtLastUpdate);
 
-			strIP = "10.0.0.6";
-			strLogin = "new";
-			switchConfig.handleSwitchConfiguration(true, "1", ref iSwitchId, ref iModelId, ref strModelName, ref strIP, ref strSystemName,
-				ref strLocation, ref strCommunity, ref strUser, ref strEnable, ref strLogin, ref dtLastUpdate, ref dtLastCheck);
-			strIP = strLogin = "";
-			new SwitchConfigHandler().handleSwitchConfiguration(false, "1", ref iSwitchId, ref iModelId, ref strModelName, ref strIP, ref strSystemName,
-				ref strLocation, ref strCommunity, ref strUser, ref strEnable, ref strLogin, ref dtLastUpdate, ref dtLastCheck);
-			Assert.Equal("10.0.0.6", strIP);
-			Assert.Equal("new", strLogin);
+			m_strIP = "10.0.0.6";
+			m_strLogin = "new";
+			Handle(switchConfig, true, "1");
+			m_strIP = m_strLogin = "";
+			Handle(new SwitchConfigHandler(), false, "1");
+			Assert.Equal("10.0.0.6", m_strIP);
+			Assert.Equal("new", m_strLogin);
 		}
 
 		[Fact]
-		public void UnknownSwitchIdResetsTheOutputs()
+		public void UnknownSwitchResetsTheOutputs()
 		{
 			SwitchConfigHandler switchConfig = new SwitchConfigHandler();
 			AddSwitch(switchConfig, 1, "sw1");
-			int iSwitchId = 5, iModelId = 5;
-			string strModelName = "m", strIP = "ip", strSystemName = "n", strLocation = "l", strCommunity = "c", strUser = "u", strEnable = "e", strLogin = "p";
-			DateTime dtLastUpdate = DateTime.Now, dtLastCheck = DateTime.Now;
+			Assert.True(FindByName(switchConfig, "sw1"));
 
-			Assert.False(switchConfig.handleSwitchConfiguration(true, "9", ref iSwitchId, ref iModelId, ref strModelName, ref strIP, ref strSystemName,
-				ref strLocation, ref strCommunity, ref strUser, ref strEnable, ref strLogin, ref dtLastUpdate, ref dtLastCheck));
-			Assert.Equal(0, iSwitchId + iModelId);
-			Assert.Equal("", strModelName + strIP + strSystemName + strLocation + strCommunity + strUser + strEnable + strLogin);
-			Assert.True(dtLastUpdate < DateTime.Now.AddYears(-99));
-			Assert.False(switchConfig.getSwitchWithSystemName("sw9", ref iSwitchId, ref iModelId, ref strModelName, ref strIP, ref strSystemName,
-				ref strLocation, ref strCommunity, ref strUser, ref strEnable, ref strLogin, ref dtLastUpdate, ref dtLastCheck));
+			Assert.False(Handle(switchConfig, true, "9"));
+			Assert.Equal(new object[] { 0, 0, "", "", "", "", "", "", "", "" }, Outputs());
+			Assert.True(m_dtLastUpdate < DateTime.Now.AddYears(-99));
+			Assert.False(FindByName(switchConfig, "sw9"));
 		}
 
 		[Fact]
