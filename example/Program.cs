@@ -35,8 +35,6 @@ namespace NeSCUS
 			string strEnablePassword = args[4];
 			DateTime dtLastUpdate = DateTime.Now;
 			DateTime dtLastCheck = DateTime.Now;
-			XmlNode nodeBackupCommand = null;
-			XmlNode nodeRestoreCommand = null;
 
 			if (!switchConfig.getSwitchWithSystemName(strSystemName, ref iSwitchId, ref iModelId, ref strModelName, ref strIP, ref strSystemName, 
 				ref strSystemLocation, ref strCommunityName, ref strUserID, ref strEnablePassword, ref strLoginPassword, 
@@ -50,6 +48,10 @@ namespace NeSCUS
 			int nCount = switchConfig.getFirstSwitch();
 			for (int nCounter = 0; nCounter < nCount; nCounter++)
 			{
+				// Fresh for each switch: getCurrentSwitch leaves them as they are when no model matches,
+				// and ReceiveFileFromSwitch fills the previous switch's values into its node.
+				XmlNode nodeBackupCommand = null;
+				XmlNode nodeRestoreCommand = null;
 				switchConfig.getNextSwitch();
 				switchConfig.getCurrentSwitch(ref iSwitchId, ref strModelName, ref strIP, ref strSystemName, ref strUserID, 
 					ref strEnablePassword, ref strLoginPassword, ref nodeBackupCommand, ref nodeRestoreCommand, 

@@ -29,7 +29,8 @@ def tftp(server, command, *files):
     """Runs Debian's tftp client; it exits 0 on most errors, so any output counts as a failure."""
     done = subprocess.run(["tftp", "-m", "binary", server, "-c", command, *files],
                           capture_output=True, text=True, timeout=60)
-    return (done.returncode == 0 and not (done.stdout + done.stderr).strip()), (done.stdout + done.stderr).strip()
+    output = (done.stdout + done.stderr).strip()
+    return done.returncode == 0 and not output, output
 
 
 class Session(socketserver.StreamRequestHandler):
