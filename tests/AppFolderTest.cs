@@ -14,7 +14,7 @@ namespace NeSCUS.Tests
 	/// </summary>
 	public abstract class AppFolderTest
 	{
-		protected static string AppFolder;
+		internal static string AppFolder;
 
 		/// <summary>
 		/// An application's base directory ends in a separator, which the library's paths

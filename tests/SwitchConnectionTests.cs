@@ -25,7 +25,7 @@ namespace NeSCUS.Tests
 			Process.Start("chmod", "777 " + TFTPFolder).WaitForExit();
 			File.WriteAllText(ConfigFile, "hostname sw1\ninterface 1\n  description uplink\n");
 			Process.Start(new ProcessStartInfo("/usr/sbin/in.tftpd", "--foreground --listen --address 127.0.0.1:69 --secure --create " + TFTPFolder) { UseShellExecute = false });
-			m_switch = Process.Start(new ProcessStartInfo("python3", AppDomain.CurrentDomain.BaseDirectory + "stubs/switch.py " + ConfigFile + " admin loginpw enablepw") { UseShellExecute = false });
+			m_switch = Process.Start(new ProcessStartInfo("python3", AppFolderTest.AppFolder + "stubs/switch.py " + ConfigFile + " admin loginpw enablepw") { UseShellExecute = false });
 
 			// The stand-in answers a connection on port 23; in.tftpd shows in the kernel's list of
 			// UDP sockets on 127.0.0.1:69 (0100007F:0045).
