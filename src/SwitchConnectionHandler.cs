@@ -23,9 +23,9 @@ namespace NeSCUS
 
 		private void ConvertCommand(System.Xml.XmlNode command, string strUserID, string strLoginPassword, string strEnablePassword)
 		{
-			command.InnerXml = command.InnerXml.Replace(UserId, strUserID);
-			command.InnerXml = command.InnerXml.Replace(EnablePassword, strEnablePassword);
-			command.InnerXml = command.InnerXml.Replace(LoginPassword, strLoginPassword);
+			command.InnerXml = command.InnerXml.Replace(UserId, System.Security.SecurityElement.Escape(strUserID));
+			command.InnerXml = command.InnerXml.Replace(EnablePassword, System.Security.SecurityElement.Escape(strEnablePassword));
+			command.InnerXml = command.InnerXml.Replace(LoginPassword, System.Security.SecurityElement.Escape(strLoginPassword));
 			command.InnerXml = command.InnerXml.Replace(Server, m_strServerIP);
 			command.InnerXml = command.InnerXml.Replace(Filename, m_strTransferFile);
 		}	

@@ -25,7 +25,7 @@ namespace NeSCUS.Tests
 			Process.Start("chmod", "777 " + TFTPFolder).WaitForExit();
 			File.WriteAllText(ConfigFile, "hostname sw1\ninterface 1\n  description uplink\n");
 			Process.Start(new ProcessStartInfo("/usr/sbin/in.tftpd", "--foreground --listen --address 127.0.0.1:69 --secure --create " + TFTPFolder) { UseShellExecute = false });
-			m_switch = Process.Start(new ProcessStartInfo("python3", AppFolderTest.AppFolder + "stubs/switch.py " + ConfigFile + " admin loginpw enablepw") { UseShellExecute = false });
+			m_switch = Process.Start(new ProcessStartInfo("python3", AppFolderTest.AppFolder + "stubs/switch.py " + ConfigFile + " admin loginpw en<able&pw") { UseShellExecute = false });
 
 			// The stand-in answers a connection on port 23; in.tftpd shows in the kernel's list of
 			// UDP sockets on 127.0.0.1:69 (0100007F:0045).
@@ -80,7 +80,7 @@ namespace NeSCUS.Tests
 		private void UseSwitch(string strLoginPassword)
 		{
 			SwitchConfigHandler switchConfig = new SwitchConfigHandler();
-			AddSwitch(switchConfig, 1, "127.0.0.1", "sw1", "admin", "enablepw", strLoginPassword);
+			AddSwitch(switchConfig, 1, "127.0.0.1", "sw1", "admin", "en<able&pw", strLoginPassword);
 			switchConfig.getFirstSwitch();
 			switchConfig.getNextSwitch();
 			int iSwitchId = 0;
@@ -103,7 +103,7 @@ namespace NeSCUS.Tests
 			Assert.Contains("Log: Sending \"********\" to switch.", strLog);
 			Assert.Contains("Log: Sending \"copy running-config tftp://127.0.0.1/backup.txt\" to switch.", strLog);
 			Assert.DoesNotContain("loginpw", strLog);
-			Assert.DoesNotContain("enablepw", strLog);
+			Assert.DoesNotContain("en<able&pw", strLog);
 		}
 
 		[Fact]
