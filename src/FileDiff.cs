@@ -79,6 +79,7 @@ namespace NeSCUS
 			{
 				try	{sReaderUpdatedFile = new StreamReader(strUpdatedFile);}
 				catch (FileNotFoundException) {bUpdatedFileExists = false;}
+				catch (Exception) {if (sReaderOriginalFile != null) sReaderOriginalFile.Close(); throw;}
 			}
 
 

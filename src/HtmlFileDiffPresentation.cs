@@ -13,8 +13,8 @@ namespace NeSCUS
 		/// </summary>
 		public static void WriteDifferences(string strFilename, string strOriginal, string strUpdated, string strOriginalCaption, string strUpdatedCaption, bool bCompare)
 		{
-			StreamWriter sWriter = new StreamWriter(strFilename, false, Encoding.GetEncoding("windows-1252"));
 			LineDifference[] results = FileDiff.Compare(strOriginal, strUpdated);
+			StreamWriter sWriter = new StreamWriter(strFilename, false, Encoding.GetEncoding("windows-1252"));
 			string strColor = "";
 			string strHtmlLine = "";
 
@@ -71,7 +71,7 @@ namespace NeSCUS
 						strHtmlLine = strHtmlLine.Substring(1);
 					}
 
-					sWriter.WriteLine(HtmlEncode(strHtmlLine) + "&nbsp;</font></font></td><td>");
+					sWriter.WriteLine(HtmlEncode(strHtmlLine) + "&nbsp;</font>");
 					
 					sWriter.WriteLine("</td></tr>");
 				}

@@ -142,7 +142,8 @@ namespace NeSCUS
 					if (nModelId == 0 || nModelId == Convert.ToInt32(xmlNodes.Item(nCounter).SelectSingleNode(m_strModelId).InnerText))
 					{
 						strRetVal[nCounter] = xmlNodes.Item(nCounter).SelectSingleNode(m_strSystemName).InnerText;
-						nValidCount++;
+						if (strRetVal[nCounter].Length > 0)
+							nValidCount++;
 					}
 					else
 						strRetVal[nCounter] = "";
