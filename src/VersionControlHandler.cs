@@ -219,25 +219,25 @@ namespace NeSCUS
 			int iDeletedFiles = 0;
 
 			int iSwitchID = 0;
+			string strModelName = "";
 			string strIP = "";
-			string strIPvalidTo = "";
-			string strHWAdr = "";
 			string strSystemName = "";
-			string strFilename = "";
-			string strEmailAddr = "";
+			string strUserID = "";
+			string strEnablePassword = "";
+			string strLoginPassword = "";
 			XmlNode nodeBackupCommand = null;
 			XmlNode nodeRestoreCommand = null;
-			DateTime dtVersionChange = DateTime.Now;
-			DateTime dtStateChange = DateTime.Now;
+			DateTime dtLastUpdate = DateTime.Now;
+			DateTime dtLastCheck = DateTime.Now;
 			
 			ArrayList versions = new ArrayList();
 			int iCount = m_switchConfig.getFirstSwitch();
 			for(int i = 0; i < iCount; i++)
 			{
 				m_switchConfig.getNextSwitch();
-				m_switchConfig.getCurrentSwitch(ref iSwitchID, ref strIP, ref strIPvalidTo, ref strHWAdr, ref strSystemName, 
-				                                  ref strFilename, ref strEmailAddr, ref nodeBackupCommand, 
-				                                  ref nodeRestoreCommand, ref dtVersionChange, ref dtStateChange);
+				m_switchConfig.getCurrentSwitch(ref iSwitchID, ref strModelName, ref strIP, ref strSystemName, ref strUserID, 
+				                                  ref strEnablePassword, ref strLoginPassword, ref nodeBackupCommand, 
+				                                  ref nodeRestoreCommand, ref dtLastUpdate, ref dtLastCheck);
 			
 				// Get all versions of the switch
 				string[] strVersionFiles = System.IO.Directory.GetFiles(m_strVersionStore, iSwitchID.ToString() + "-*" + m_strFileExtension);
@@ -312,21 +312,21 @@ namespace NeSCUS
 		/// </summary>
 		public VersionOfConfiguration[] GetVersionsOfSwitch(int iSwitchId)
 		{
-			int iValue = 0;
-			string strValue1 = "";
+			int iModelId = 0;
+			string strModelName = "";
 			string strIP = "";
 			string strSystemName = "";
-			string strValue2 = "";
-			string strValue3 = "";
-			string strValue4 = "";
-			string strValue5 = "";
-			string strValue6 = "";
-			DateTime dtVersionChange = DateTime.Now;
-			DateTime dtStateChange = DateTime.Now;
+			string strSystemLocation = "";
+			string strCommunityName = "";
+			string strUserID = "";
+			string strEnablePassword = "";
+			string strLoginPassword = "";
+			DateTime dtLastUpdate = DateTime.Now;
+			DateTime dtLastCheck = DateTime.Now;
 
-			m_switchConfig.handleSwitchConfiguration(false, iSwitchId.ToString(), ref iSwitchId, ref iValue, ref strValue1, ref strIP, ref strSystemName, 
-														ref strValue2, ref strValue3, ref strValue4, ref strValue5, ref strValue6, 
-														ref dtVersionChange, ref dtStateChange);
+			m_switchConfig.handleSwitchConfiguration(false, iSwitchId.ToString(), ref iSwitchId, ref iModelId, ref strModelName, ref strIP, ref strSystemName, 
+														ref strSystemLocation, ref strCommunityName, ref strUserID, ref strEnablePassword, ref strLoginPassword, 
+														ref dtLastUpdate, ref dtLastCheck);
 
 			// Get all versions of the switch
 			string[] strVersionFiles = System.IO.Directory.GetFiles(m_strVersionStore, iSwitchId.ToString() + "-*" + m_strFileExtension);
@@ -416,15 +416,15 @@ namespace NeSCUS
 		{
 			int id = 0;
 			string strIP = "";
-			string strIPvalidTo = "";
-			string strHWAdr = "";
+			string strModelName = "";
+			string strUserID = "";
 			string strSystemName = "";
-			string strFilename = "";
-			string strEmailAddr = "";
+			string strEnablePassword = "";
+			string strLoginPassword = "";
 			XmlNode nodeBackupCommand = null;
 			XmlNode nodeRestoreCommand = null;
-			DateTime dtVersionChange = DateTime.Now;
-			DateTime dtStateChange = DateTime.Now;
+			DateTime dtLastUpdate = DateTime.Now;
+			DateTime dtLastCheck = DateTime.Now;
 			DateTime dtPreviousVersion = DateTime.Now;
 
 			ArrayList versions = new ArrayList();
@@ -432,16 +432,16 @@ namespace NeSCUS
 			for(int i = 0; i < iCount; i++)
 			{
 				m_switchConfig.getNextSwitch();
-				m_switchConfig.getCurrentSwitch(ref id, ref strIPvalidTo, ref strIP, ref strSystemName, ref strHWAdr, 
-												  ref strFilename, ref strEmailAddr, ref nodeBackupCommand, 
-												  ref nodeRestoreCommand, ref dtVersionChange, ref dtStateChange);
+				m_switchConfig.getCurrentSwitch(ref id, ref strModelName, ref strIP, ref strSystemName, ref strUserID, 
+												  ref strEnablePassword, ref strLoginPassword, ref nodeBackupCommand, 
+												  ref nodeRestoreCommand, ref dtLastUpdate, ref dtLastCheck);
 				
 				// Get all versions of updated switches
-				if(dtVersionChange > dtStartingFrom)
+				if(dtLastUpdate > dtStartingFrom)
 				{
 					// Get all versions of the switch
 					string[] strVersionFiles = System.IO.Directory.GetFiles(m_strVersionStore, id.ToString() + "-*" + m_strFileExtension);
-					string strPrevioustBackupFile = "";
+					string strPreviousBackupFile = "";
 
 					// Get out updated versions
 					foreach(string strVersionFile in strVersionFiles)
@@ -449,17 +449,17 @@ namespace NeSCUS
 						// Convert filename into a version-date
 						string strTemp = strVersionFile.Replace(m_strFileExtension, "");
 						strTemp = strTemp.Replace(m_strVersionStore + id.ToString() + "-", "");
-						DateTime dtLastUpdated = DateTime.ParseExact(strTemp, "yyyy-MM-dd-HH-mm-ss", null);
+						DateTime dtUpdatedVersion = DateTime.ParseExact(strTemp, "yyyy-MM-dd-HH-mm-ss", null);
 			
-						if(dtLastUpdated > dtStartingFrom)
+						if(dtUpdatedVersion > dtStartingFrom)
 						{
-							strPrevioustBackupFile = GetPreviousVersionOfConfiguration(id, dtLastUpdated, out dtPreviousVersion);
-							VersionOfConfiguration voc = new VersionOfConfiguration { Version = dtPreviousVersion, Filename = strPrevioustBackupFile };
+							strPreviousBackupFile = GetPreviousVersionOfConfiguration(id, dtUpdatedVersion, out dtPreviousVersion);
+							VersionOfConfiguration voc = new VersionOfConfiguration { Version = dtPreviousVersion, Filename = strPreviousBackupFile };
 							voc.IP = strIP;
 							voc.SwitchId = id;
 							voc.SystemName = strSystemName;
 							voc.UpdatedFilename = strVersionFile;
-							voc.UpdatedVersion = dtLastUpdated;
+							voc.UpdatedVersion = dtUpdatedVersion;
 							versions.Add(voc);
 						}
 					}
