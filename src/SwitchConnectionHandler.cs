@@ -81,10 +81,10 @@ namespace NeSCUS
 				{
 					case "ok":
 					case "wait":
-						Logger.Log("Waiting (Tag: " + command.Name + ") for " + ((System.Xml.XmlNode)command.Attributes["value"]).Value );
+						Logger.Log("Waiting (Tag: " + command.Name + ") for " + command.Attributes["value"].Value );
 						try
 						{
-							strMessage = ((System.Xml.XmlNode)command.Attributes["value"]).Value;
+							strMessage = command.Attributes["value"].Value;
 							
 							if(command.Attributes["until"] == null)
 							{
@@ -98,7 +98,7 @@ namespace NeSCUS
 							}
 							else
 							{
-								dWaitMS = Convert.ToDouble(((System.Xml.XmlNode)command.Attributes["until"]).Value);
+								dWaitMS = Convert.ToDouble(command.Attributes["until"].Value);
 								bReceiveResult = m_networkHandler.ReceiveUntilMessage(ref strMessage, dWaitMS);
 								Logger.Log("Waited until " + dWaitMS + "ms and result is " + bReceiveResult );
 								if(bReceiveResult == false)
@@ -141,8 +141,8 @@ namespace NeSCUS
 						break;
 
 						case "send":
-							Logger.Log("Sending \"" + MaskSecrets(((System.Xml.XmlNode)command.Attributes["value"]).Value, strLoginPassword, strEnablePassword) + "\" to switch.");
-							m_networkHandler.Send(((System.Xml.XmlNode)command.Attributes["value"]).Value);
+							Logger.Log("Sending \"" + MaskSecrets(command.Attributes["value"].Value, strLoginPassword, strEnablePassword) + "\" to switch.");
+							m_networkHandler.Send(command.Attributes["value"].Value);
 							break;
 
 						case "br":

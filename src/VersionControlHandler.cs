@@ -388,7 +388,7 @@ namespace NeSCUS
 			string[] strVersionFiles = System.IO.Directory.GetFiles(m_strVersionStore, iSwitchId.ToString() + "-*" + m_strFileExtension);
 
 			string strPreviousVersion = "";
-			DateTime dtPreviousVersion2 = new DateTime(1900,1,1,0,0,0);
+			dtPreviousVersion = new DateTime(1900,1,1,0,0,0);
 
 			// Get out previous version
 			foreach(string strVersionFile in strVersionFiles)
@@ -399,16 +399,15 @@ namespace NeSCUS
 				DateTime dtTempVersion = DateTime.ParseExact(strTemp, "yyyy-MM-dd-HH-mm-ss", null);
 			
 				// Compare version dates
-				if(dtTempVersion < dtVersion && dtTempVersion > dtPreviousVersion2)
+				if(dtTempVersion < dtVersion && dtTempVersion > dtPreviousVersion)
 				{
 					// Save information about the closest earlier version
-					dtPreviousVersion2 = dtTempVersion;
+					dtPreviousVersion = dtTempVersion;
 					strPreviousVersion = strVersionFile;
 				}
 			}
 
 			// Return informations about previous version
-			dtPreviousVersion = dtPreviousVersion2;
 			return strPreviousVersion;
 		}
 
