@@ -14,14 +14,14 @@ namespace NeSCUS
 			private string m_strUpdated;
 			private bool m_bLinesEqual;
 
-			public LineDifference(int nLine, string strOriginal, string strUpdated, bool bLinesAreDifferent)
+			public LineDifference(int nLine, string strOriginal, string strUpdated, bool bFilesContinue)
 			{
 				m_nLine = nLine;
 				m_strOriginal = strOriginal;
 				m_strUpdated = strUpdated;
 				// Lines with identical text always count as equal. The final row, added after both
 				// files have ended, is also marked equal whatever its text.
-				m_bLinesEqual = ((strOriginal == strUpdated) || (!bLinesAreDifferent));
+				m_bLinesEqual = ((strOriginal == strUpdated) || (!bFilesContinue));
 			}
 
 			public int Line
