@@ -127,9 +127,7 @@ namespace NeSCUS
 			if (sReaderUpdatedFile != null)
 				sReaderUpdatedFile.Close();
 
-			// The type is looked up by its full name, so renaming the struct or the namespace
-			// makes this lookup return null.
-			return (LineDifference[])alResults.ToArray(Type.GetType("NeSCUS.LineDifference"));
+			return (LineDifference[])alResults.ToArray(typeof(LineDifference));
 		}
 
 

@@ -256,7 +256,7 @@ namespace NeSCUS
 					}
 
 					// Convert Arraylist to array and sort it
-					VersionOfConfiguration[] sortVersions = (VersionOfConfiguration[])versions.ToArray(System.Type.GetType("NeSCUS.VersionOfConfiguration"));
+					VersionOfConfiguration[] sortVersions = (VersionOfConfiguration[])versions.ToArray(typeof(VersionOfConfiguration));
 					
 					//To get out first version
 					SortConfigurations(ref sortVersions);
@@ -362,7 +362,7 @@ namespace NeSCUS
 		/// <param name="versions">Reference of array of versions</param>
 		public void SortConfigurations(ref VersionOfConfiguration[] versions)
 		{
-			VersionOfConfiguration voc = new VersionOfConfiguration { Version = DateTime.Now, Filename = "" };
+			VersionOfConfiguration voc;
 			
 			for(int i = 0; i < versions.Length; i++)
 			{
@@ -466,7 +466,7 @@ namespace NeSCUS
 			}
 
 			// Convert Arraylist to array and sort it
-			VersionOfConfiguration[] sortVersions = (VersionOfConfiguration[])versions.ToArray(System.Type.GetType("NeSCUS.VersionOfConfiguration"));
+			VersionOfConfiguration[] sortVersions = (VersionOfConfiguration[])versions.ToArray(typeof(VersionOfConfiguration));
 			SortConfigurations(ref sortVersions);
 				
 			// Return updated configurations
